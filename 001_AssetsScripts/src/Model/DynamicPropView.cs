@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Model {
+    public class DynamicPropView {
+        public readonly GameObject GameObject;
+        public readonly Transform Transform;
+        public readonly tk2dSprite MainSprite;
+        public readonly tk2dSpriteAnimator SpriteAnimator;
+
+        public DynamicPropView(GameObject gameObject) {
+            this.GameObject = gameObject;
+            this.Transform = gameObject.transform;
+            // Looks on the object, then active children, then inactive children; the last step
+            // throws when there is no sprite at all.
+            this.MainSprite = gameObject.GetComponent<tk2dSprite>() ?? gameObject.GetComponentInChildren<tk2dSprite>() ?? gameObject.GetComponentsInChildren<tk2dSprite>(true)[0];
+            this.SpriteAnimator = gameObject.GetComponent<tk2dSpriteAnimator>() ?? gameObject.GetComponentInChildren<tk2dSpriteAnimator>() ?? gameObject.GetComponentsInChildren<tk2dSpriteAnimator>(true)[0];
+        }
+    }
+}
