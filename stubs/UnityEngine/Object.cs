@@ -37,7 +37,32 @@ namespace UnityEngine
 
         public static implicit operator bool(Object obj)
         {
-            return obj != null && !obj.destroyed;
+            return !ReferenceEquals(obj, null) && !obj.destroyed;
+        }
+
+        /// <summary>
+        /// As in Unity, a destroyed object equals null.
+        /// </summary>
+        public static bool operator ==(Object a, Object b)
+        {
+            if (!a || !b)
+                return !a && !b;
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object other)
+        {
+            return ReferenceEquals(this, other);
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
         }
 
         public static Object Instantiate(Object original)
@@ -60,7 +85,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            if (obj == null || obj.destroyed)
+            if (!obj)
                 return;
             var gameObject = obj as GameObject;
             var component = obj as Component;

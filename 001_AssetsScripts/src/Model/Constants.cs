@@ -53,7 +53,7 @@ namespace Assets.Scripts.Model {
 
         public static readonly Dictionary<ManaType, int> MapMana = new Dictionary<ManaType, int> {
             { ManaType.Blue, 180 },
-            { ManaType.Green, 100 },
+            { ManaType.Gray, 100 },
             { ManaType.Red, 120 },
         };
     }

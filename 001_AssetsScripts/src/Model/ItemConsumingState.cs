@@ -51,7 +51,7 @@ namespace Assets.Scripts.Model
 
 			if (currency) {
 				UpdateCurrency (context, coins);
-				UpdateMana (context, ManaType.Simple);
+				UpdateMana (context, ManaType.Gray);
 				// Currency adds two mana points: one Simple point, plus one of the group's own
 				// type. A Simple-styled group therefore gets two Simple points.
 				UpdateMana (context, context.MapItemStyles [controller.GroupId].ManaType);
@@ -90,7 +90,7 @@ namespace Assets.Scripts.Model
 			var from = controller.Position - new Vector2 (0f, 0.225f);
 			var to = controller.Position + new Vector2 (0f, 0.225f);
 			switch (manaType) {
-			case ManaType.Simple:
+			case ManaType.Gray:
 				if (justFilled) gameMenu.HighlightPowerNineCells.SetActive (true);
 				gameMenu.LabelManaNineCells.text = Common.StringPool.GetSimpleNumber (previous);
 				MainModel.Instance.ManaGrayPool.SafeActivateForTransform (from + new Vector2 (-0.12f, 0f), to + new Vector2 (-0.12f, 0f), 0.5f);
@@ -137,8 +137,8 @@ namespace Assets.Scripts.Model
 			int index = y * 8 + x;
 			var prop = context.Grid.BackProps [index];
 			if (prop != null) {
-				if (prop.PropType == PropType.Ice) {
-					MainModel.Instance.MapPropPools [PropType.Ice].SafeActivate (MainModel.Instance.PlayField.transform.TransformPoint (GridModel.WorldPos (prop.X, prop.Y)), Color.white);
+				if (prop.PropType == PropType.Block) {
+					MainModel.Instance.MapPropPools [PropType.Block].SafeActivate (MainModel.Instance.PlayField.transform.TransformPoint (GridModel.WorldPos (prop.X, prop.Y)), Color.white);
 					Sounds.PlaySound ("Ice Wipe");
 					prop.Cleanup ();
 				}
@@ -146,7 +146,7 @@ namespace Assets.Scripts.Model
 
 			var dynamicProp = context.Grid.DynamicProps [index];
 			if (dynamicProp != null) {
-				if (dynamicProp.PropType == PropType.Bomb) {
+				if (dynamicProp.PropType == PropType.Spider) {
 					dynamicProp.Explode ();
 				}
 			}

@@ -108,7 +108,7 @@ namespace Assets.Scripts.Model
 			switch (propType) {
 			case PropType.Skull:
 				return new Vector2 (0.12f, 0.12f);
-			case PropType.Bomb:
+			case PropType.Spider:
 				return new Vector2 (-0.075f, -0.06f);
 			default:
 				return Vector2.zero;

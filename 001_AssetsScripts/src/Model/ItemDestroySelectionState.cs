@@ -33,16 +33,16 @@ namespace Assets.Scripts.Model
 				// Returning here skips AddScore, so plain items add no score from this state.
 				controller.SetState (new ItemSimpleDestroyState (controller, 0.2f, byMagic, currency, coins));
 				return;
-			case EffectType.NineCellsMagic:
+			case EffectType.NineCells:
 				DestroyedCount += NineCellsMagicEffect (controller.Context, controller.X, controller.Y, currency, true);
 				break;
-			case EffectType.HorizontalMagic:
+			case EffectType.Horizontal:
 				DestroyedCount += HorizontalMagicEffect (controller.Context, controller.Y, currency, true);
 				break;
-			case EffectType.VerticalMagic:
+			case EffectType.Vertical:
 				DestroyedCount += VerticalMagicEffect (controller.Context, controller.X, currency, true);
 				break;
-			case EffectType.CrossMagic:
+			case EffectType.BothLines:
 				DestroyedCount += CrossMagicEffect (controller.Context, controller.X, controller.Y, currency);
 				break;
 			}
@@ -50,7 +50,7 @@ namespace Assets.Scripts.Model
 			// The effect is cleared before the delayed destroy so that re-entering this state
 			// destroys the item as a plain piece.
 			controller.Effect = EffectType.None;
-			controller.SetState (new ItemDelayedDestroyState (controller, 0.25f, byMagic, currency, effect == EffectType.CrossMagic ? 10 : 5));
+			controller.SetState (new ItemDelayedDestroyState (controller, 0.25f, byMagic, currency, effect == EffectType.BothLines ? 10 : 5));
 			controller.Context.AddScore (GridModel.WorldPos (controller.X, controller.Y), DestroyedCount);
 		}
 
@@ -66,7 +66,7 @@ namespace Assets.Scripts.Model
 			var position = GridModel.WorldPos (x, 0).x;
 
 			GameObject playField = MainModel.Instance.PlayField;
-			MainModel.Instance.MapMagicPools [EffectType.VerticalMagic].SafeActivate (playField.transform.TransformPoint (new Vector3 (position, 0f)), Color.white);
+			MainModel.Instance.MapMagicPools [EffectType.Vertical].SafeActivate (playField.transform.TransformPoint (new Vector3 (position, 0f)), Color.white);
 
 			if (sound) {
 				Sounds.PlaySound (context.GameStyle.VerticalEffectSound);
@@ -92,7 +92,7 @@ namespace Assets.Scripts.Model
 			var position = GridModel.WorldPos (0, y).y;
 
 			GameObject playField = MainModel.Instance.PlayField;
-			MainModel.Instance.MapMagicPools [EffectType.HorizontalMagic].SafeActivate (playField.transform.TransformPoint (new Vector3 (0f, position)), Color.white);
+			MainModel.Instance.MapMagicPools [EffectType.Horizontal].SafeActivate (playField.transform.TransformPoint (new Vector3 (0f, position)), Color.white);
 
 			if (sound) {
 				Sounds.PlaySound (context.GameStyle.HorizontalEffectSound);
@@ -114,7 +114,7 @@ namespace Assets.Scripts.Model
 		public static int NineCellsMagicEffect (GameContext context, int x, int y, bool currency, bool sound)
 		{
 			GameObject playField = MainModel.Instance.PlayField;
-			MainModel.Instance.MapMagicPools [EffectType.NineCellsMagic].SafeActivate (playField.transform.TransformPoint (GridModel.WorldPos (x, y)), Color.white);
+			MainModel.Instance.MapMagicPools [EffectType.NineCells].SafeActivate (playField.transform.TransformPoint (GridModel.WorldPos (x, y)), Color.white);
 
 			if (sound) {
 				Sounds.PlaySound (context.GameStyle.NineCellsEffectSound);

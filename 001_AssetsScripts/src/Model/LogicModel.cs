@@ -403,7 +403,7 @@ namespace Assets.Scripts.Model
                 }
 
                 // Random props keep their whole view inactive, though the fade still runs on it.
-                if (controller.PropType == PropType.Random)
+                if (controller.PropType == PropType.Shield)
                 {
                     controller.View.GameObject.SetActive(false);
                 }

@@ -223,7 +223,7 @@ namespace Assets.Scripts.Runtime
         {
             var model = MainModel.Instance;
             var levelModel = model.Map.Levels[levelIndex];
-            var context = new GameContext(GameModel.GameStyle.Default, levelModel, levelIndex);
+            var context = new GameContext(GameModel.GameStyle.Gems, levelModel, levelIndex);
 
             yield return this.StartCoroutine(CreateField(seed, context, levelModel));
 

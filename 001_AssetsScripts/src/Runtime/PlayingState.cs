@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.Model;
-using Assets.Scripts.View;
 using GameModel;
 
 namespace Assets.Scripts.Runtime
@@ -49,13 +48,13 @@ namespace Assets.Scripts.Runtime
 			// Power buttons unlock by level index: nine-cells from index 4, horizontal from 5,
 			// vertical from 6. These thresholds are repeated in StartPlayingState.UpdateInterface.
 			gameMenu.ButtonPowerNineCells.SetActive(context.LevelIndex >= 4);
-			gameMenu.HighlightPowerNineCells.SetActive(context.Player.CurrentGame.Mana[ManaType.Red] >= Constants.MapMana[ManaType.Red]);
-			gameMenu.LabelManaNineCells.text = StringPool.GetSimpleNumber(context.Player.CurrentGame.Mana[ManaType.Red]);
+			gameMenu.HighlightPowerNineCells.SetActive(context.Player.CurrentGame.Mana[ManaType.Gray] >= Constants.MapMana[ManaType.Gray]);
+			gameMenu.LabelManaNineCells.text = StringPool.GetSimpleNumber(context.Player.CurrentGame.Mana[ManaType.Gray]);
 
 			UIEventListener.Get(gameMenu.ButtonPowerHorizontal).onClick = go => OnPowerClicked(go, EffectType.Horizontal);
 			gameMenu.ButtonPowerHorizontal.SetActive(context.LevelIndex >= 5);
-			gameMenu.HighlightPowerHorizontal.SetActive(context.Player.CurrentGame.Mana[ManaType.Yellow] >= Constants.MapMana[ManaType.Yellow]);
-			gameMenu.LabelManaHorizontal.text = StringPool.GetSimpleNumber(context.Player.CurrentGame.Mana[ManaType.Yellow]);
+			gameMenu.HighlightPowerHorizontal.SetActive(context.Player.CurrentGame.Mana[ManaType.Red] >= Constants.MapMana[ManaType.Red]);
+			gameMenu.LabelManaHorizontal.text = StringPool.GetSimpleNumber(context.Player.CurrentGame.Mana[ManaType.Red]);
 
 			UIEventListener.Get(gameMenu.ButtonPowerVertical).onClick = go => OnPowerClicked(go, EffectType.Vertical);
 			gameMenu.ButtonPowerVertical.SetActive(context.LevelIndex >= 6);
@@ -133,7 +132,7 @@ namespace Assets.Scripts.Runtime
 			{
 				// Dark barriers do not block victory. Any other back, front or dynamic prop in a
 				// cell does.
-				if (backProps[i] != null && backProps[i].PropType == PropType.BarrierDark)
+				if (backProps[i] != null && backProps[i].PropType == PropType.Hole)
 					continue;
 				if (dynamicProps[i] != null || backProps[i] != null || frontProps[i] != null)
 					return false;
@@ -179,7 +178,7 @@ namespace Assets.Scripts.Runtime
 			if (go != null)
 				PlayButtonSound();
 
-			MonsterController monster;
+			PowerController monster;
 			if (context.Powers.TryGetValue(effectType, out monster))
 				monster.Activate();
 		}

@@ -1,6 +1,5 @@
 using Assets.Scripts.Common;
 using Assets.Scripts.Model;
-using Assets.Scripts.View;
 using GameModel;
 using UnityEngine;
 

@@ -48,7 +48,7 @@ namespace Assets.Scripts.Runtime
 
 			#region Create & init context
 
-			context = new GameContext(GameStyle._100, levelModel, levelIndex);
+			context = new GameContext(GameStyle.Gems, levelModel, levelIndex);
 
 			UpdateInterface(context);
 			StartGame(levelModel);
