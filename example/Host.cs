@@ -238,6 +238,7 @@ namespace Example
         private static void Board(StringBuilder text)
         {
             var cells = new string[64];
+            var effects = new string[64];
             var props = new string[64];
             var selection = "";
             var hint = "";
@@ -253,11 +254,11 @@ namespace Example
                 var index = point.Y * 8 + point.X;
                 if (name.StartsWith("Gem "))
                 {
-                    cells[index] = name.Substring(4) + (cells[index] ?? "");
+                    cells[index] = name.Substring(4);
                 }
                 else if (name.StartsWith("Effect "))
                 {
-                    cells[index] = (cells[index] ?? ".") + EffectLetter(name.Substring(7));
+                    effects[index] = EffectLetter(name.Substring(7));
                 }
                 else if (name == "Selection")
                 {
@@ -282,7 +283,7 @@ namespace Example
                 text.Append('\n').Append(y).Append("  ");
                 for (var x = 0; x < 8; x++)
                 {
-                    var cell = (cells[y * 8 + x] ?? ".").PadRight(2) + (props[y * 8 + x] ?? "");
+                    var cell = (cells[y * 8 + x] ?? ".") + (effects[y * 8 + x] ?? " ") + (props[y * 8 + x] ?? "");
                     text.Append(cell.PadRight(5));
                 }
             }

@@ -92,8 +92,10 @@ namespace Assets.Scripts.Model
 
 			if (Grid.IsReady && !Fill () && Grid.WorldVersion != checkedVersion) {
 				checkedVersion = Grid.WorldVersion;
-				if (!ResolveLines () && Grid.FindMove () == Point.Invalid)
+				if (!ResolveLines () && Grid.FindMove () == Point.Invalid) {
 					DiscardAll ();
+					Fill ();
+				}
 			}
 
 			ActionsInProgress = !Grid.IsReady || Grid.WorldVersion != checkedVersion;
@@ -236,6 +238,9 @@ namespace Assets.Scripts.Model
 				}
 
 				if (effect == EffectType.None || result.HasSpecial) {
+					// Plain gems are taken first, so the magic of an effect gem in the line does not
+					// take them from their match.
+					gems.Sort ((a, b) => (a.Effect != EffectType.None).CompareTo (b.Effect != EffectType.None));
 					foreach (var gem in gems) {
 						if (gem.IsBusy)
 							continue;
