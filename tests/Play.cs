@@ -146,6 +146,39 @@ namespace Tests
             Host.Frames(2f);
         }
 
+        /// <summary>
+        /// Stores a game of the level with the given board as its save, and opens the level map
+        /// up to it.
+        /// </summary>
+        public static void Save(int levelNumber, string[] rows, int swapLimit = 0)
+        {
+            var player = Persistence.Database.Player;
+            var level = MainModel.Instance.Map.Levels[levelNumber - 1];
+            var game = player.NewGame(level.LevelId, swapLimit > 0 ? swapLimit : level.SwapLimit, 0f);
+            game.Cells = Cells(rows);
+            player.SavedGames[level.LevelId] = game;
+            player.LevelUnlocked = Math.Max(player.LevelUnlocked, levelNumber - 1);
+        }
+
+        /// <summary>
+        /// What the game prints to standard output while the action runs.
+        /// </summary>
+        public static string Output(Action action)
+        {
+            var original = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+            return output.ToString();
+        }
+
         public static string Run(string command)
         {
             var output = Host.Run(command);
