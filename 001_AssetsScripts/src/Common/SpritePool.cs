@@ -14,8 +14,8 @@ namespace Assets.Scripts.Common {
         public int InstanceCount;
 
         public bool IsReady { get; private set; }
-        [NonSerialized] [HideInInspector] private ArrayStack<SpriteModel> pool;
-        [NonSerialized] [HideInInspector] private LinkedList<SpriteModel> activeSprites;
+        [NonSerialized] [HideInInspector] protected ArrayStack<SpriteModel> pool;
+        [NonSerialized] [HideInInspector] protected LinkedList<SpriteModel> activeSprites;
 
         /// <summary>
         /// Run as a coroutine; the pool is null until the first yield passes, and IsReady turns

@@ -28,6 +28,9 @@ namespace Assets.Scripts.Model
 		public readonly int FieldCount;
 		public Point Selection = Point.Invalid;
 
+		private const string PropLetters = "BLSPH";
+		private static readonly PropType[] FieldProps = { PropType.Block, PropType.Lock, PropType.Skull, PropType.Spider, PropType.Hole };
+
 		private readonly GameLevelModel level;
 		private readonly int[] groupIds;
 		private int checkedVersion = -1;
@@ -381,24 +384,10 @@ namespace Assets.Scripts.Model
 		{
 			var props = level.Fields [field];
 			for (int i = 0; i < props.Length && i < Grid.Items.Length; i++) {
-				switch (props [i]) {
-				case 'B':
-					AddProp (i % 8, i / 8, PropType.Block);
-					break;
-				case 'L':
-					AddProp (i % 8, i / 8, PropType.Lock);
-					break;
-				case 'S':
-					AddProp (i % 8, i / 8, PropType.Skull);
-					break;
-				case 'P':
-					AddProp (i % 8, i / 8, PropType.Spider);
-					break;
-				case 'H':
-					if (!Grid.IsHole (i % 8, i / 8))
-						AddProp (i % 8, i / 8, PropType.Hole);
-					break;
-				}
+				var kind = PropLetters.IndexOf (props [i]);
+				if (kind < 0 || (FieldProps [kind] == PropType.Hole && Grid.IsHole (i % 8, i / 8)))
+					continue;
+				AddProp (i % 8, i / 8, FieldProps [kind]);
 			}
 		}
 
