@@ -15,7 +15,7 @@ namespace Example
     /// </summary>
     public static class Scene
     {
-        public static readonly string[] Effects = { "NineCells", "Horizontal", "Vertical", "BothLines", "HyperColor" };
+        private static readonly string[] Effects = { "NineCells", "Horizontal", "Vertical", "BothLines", "HyperColor" };
 
         private static readonly string[] SoundIds =
         {

@@ -47,11 +47,8 @@ public class UIDragScrollView : MonoBehaviour
 
 public class UICenterOnChild : MonoBehaviour
 {
-    public GameObject centeredObject { get; private set; }
-
     public void CenterOn(Transform target)
     {
-        centeredObject = target.gameObject;
     }
 
     public void ResetMomentum()

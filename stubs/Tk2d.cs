@@ -21,8 +21,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
 
     private float stopTime = -1f;
 
-    public string clipName { get; private set; }
-
     public bool Playing
     {
         get { return Time.time < stopTime; }
@@ -30,7 +28,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
 
     public void Play(string name)
     {
-        clipName = name;
         stopTime = Time.time + ClipLength;
     }
 }

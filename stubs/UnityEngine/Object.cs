@@ -11,9 +11,7 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSave = 52
+        HideInHierarchy = 1
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -128,8 +126,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
-
-        public GameObject gameObject { get { return this; } }
 
         public bool activeSelf { get { return active; } }
 

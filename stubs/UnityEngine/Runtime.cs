@@ -40,7 +40,6 @@ namespace UnityEngine
     {
         None = 0,
         Escape = 27,
-        Space = 32,
         JoystickButton7 = 357
     }
 
@@ -165,8 +164,6 @@ namespace UnityEngine
             }
         }
 
-        public static float value { get { return (float)generator.NextDouble(); } }
-
         /// <summary>
         /// The upper bound is exclusive; an empty range gives min.
         /// </summary>
@@ -210,7 +207,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Silent: it keeps the settings and what was last played.
+    /// Silent: it keeps the settings and plays nothing.
     /// </summary>
     public class AudioSource : Behaviour
     {
@@ -219,16 +216,12 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
 
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
         }
 
         public void Stop()
         {
-            isPlaying = false;
         }
 
         public void PlayOneShot(AudioClip oneShot)
@@ -238,8 +231,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4
+        RGB24 = 3
     }
 
     public class Texture2D : Object

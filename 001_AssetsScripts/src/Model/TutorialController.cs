@@ -43,11 +43,10 @@ namespace Assets.Scripts.Model
 
 		public static void OnPowerActivated (GameContext context, EffectType effectType)
 		{
-			if (!IsPowerFree (context, effectType))
-				return;
 			TutorialType tutorial;
 			EffectType tutorialEffect;
-			IsPending (context, out tutorial, out tutorialEffect);
+			if (!IsPending (context, out tutorial, out tutorialEffect) || tutorialEffect != effectType)
+				return;
 			context.Player.CompletedTutorials [tutorial] = true;
 			MainModel.Instance.Menu.TutorialMenu.HideAll ();
 		}
