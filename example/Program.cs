@@ -24,10 +24,11 @@ namespace Example
                 }
             }
 
-            Scene.Build(screenshots);
+            var scene = Scene.Build(screenshots);
             if (screenshots)
             {
-                while (!File.Exists("ScreenShots/1080x1920/Screen-320.png"))
+                var cutScene = scene.GetComponent<CutSceneManager>();
+                while (Engine.IsRunning(cutScene))
                 {
                     Host.Frames(Host.FrameTime);
                 }

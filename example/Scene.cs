@@ -155,7 +155,7 @@ namespace Example
 
         /// <summary>
         /// A binding with every field a blank object named after it, placed in the panel declared
-        /// before it.
+        /// before it; a power's highlight inside its button.
         /// </summary>
         private static T Bind<T>(GameObject ui) where T : new()
         {
@@ -169,6 +169,10 @@ namespace Example
                 }
                 var name = field.Name;
                 var holder = name.StartsWith("Panel") ? ui : name == "ButtonTwitter" ? Find(ui, "Panel") : parent;
+                if (name.StartsWith("HighlightPower"))
+                {
+                    holder = Find(parent, "Button" + name.Substring("Highlight".Length));
+                }
                 if (field.FieldType == typeof(GameObject))
                 {
                     var go = name == "ButtonLevelPrefab" ? LevelButtonPrefab() : Child(holder, name);

@@ -177,6 +177,20 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(2, false)]
+        [InlineData(5, true)]
+        public void PowerHighlightShowsOnlyWithItsButton(int levelNumber, bool shown)
+        {
+            Play.Start();
+            Play.Save(levelNumber, LineOfThreeOverBlock);
+            Player.SavedGames[MainModel.Instance.Map.Levels[levelNumber - 1].LevelId].Mana[ManaType.Gray] = Assets.Scripts.Model.Constants.MapMana[ManaType.Gray];
+            Play.OpenLevel(levelNumber);
+            var screen = Play.Show();
+            Assert.Equal(shown, screen.Contains("ButtonPowerNineCells (HighlightPowerNineCells);"));
+            Assert.Equal(shown, screen.Contains("HighlightPower"));
+        }
+
+        [Theory]
         [InlineData("ButtonWinContinue", "L002")]
         [InlineData("ButtonWinRestart", "L001")]
         [InlineData("ButtonWinQuit", null)]
@@ -294,13 +308,18 @@ namespace Tests
             {
                 Application.persistentDataPath = folder;
                 Persistence.Load();
-                Example.Scene.Build(true);
-                for (var i = 0; i < 5000 && !File.Exists("ScreenShots/1080x1920/Screen-320.png"); i++)
-                {
-                    Engine.RunFrame(Host.FrameTime);
-                }
-                Assert.Equal(45, Directory.GetFiles("ScreenShots", "*.png", SearchOption.AllDirectories).Length);
+                Program.Main(new[] { "screenshots", "--data", folder });
+                var shots = Directory.GetFiles("ScreenShots", "*.png", SearchOption.AllDirectories);
+                Assert.Equal(45, shots.Length);
                 Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes("ScreenShots/480x854/Screen-112.png")[..4]);
+
+                // A second run in the same folder writes every picture again.
+                foreach (var shot in shots)
+                {
+                    File.SetLastWriteTime(shot, new DateTime(2000, 1, 1));
+                }
+                Program.Main(new[] { "screenshots", "--data", folder });
+                Assert.All(shots, shot => Assert.True(File.GetLastWriteTime(shot).Year > 2000));
             }
             finally
             {
