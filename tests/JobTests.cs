@@ -104,6 +104,13 @@ namespace Tests
             Assert.Contains("[level 41]", levels);
             Assert.Contains("[level 42 (Lock)]", levels);
 
+            // The gamepad's start button plays only where the Play button shows.
+            Play.Run("click ButtonLevelBack");
+            Play.Run("click ButtonSelectChapter 3");
+            Play.Run("key JoystickButton7");
+            Assert.Contains("[level 81 (Lock)]", Play.Show());
+            Assert.Null(Player.CurrentGame);
+
             Play.Run("click ButtonLevelBack");
             Play.Run("click ButtonChapterBack");
             Assert.StartsWith("Panel:", Play.Show());
@@ -312,6 +319,9 @@ namespace Tests
                 var shots = Directory.GetFiles("ScreenShots", "*.png", SearchOption.AllDirectories);
                 Assert.Equal(45, shots.Length);
                 Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes("ScreenShots/480x854/Screen-112.png")[..4]);
+                // The last scene shows no golem, not those of the scenes before it.
+                var model = MainModel.Instance;
+                Assert.DoesNotContain(new[] { model.GrayGolem, model.RedGolem, model.BlueGolem }, golem => golem.gameObject.activeSelf);
 
                 // A second run in the same folder writes every picture again.
                 foreach (var shot in shots)

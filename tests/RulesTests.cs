@@ -153,6 +153,13 @@ namespace Tests
         }
 
         [Fact]
+        public void LockOnAHoleKeepsTheLevelFromBeingWon()
+        {
+            var context = Play.Board(Play.With("7,0=0HL"));
+            Assert.False(PlayingState.CheckVictory(context));
+        }
+
+        [Fact]
         public void SaveGameThenRestoreGivesBackTheSameCells()
         {
             var context = Play.Board(Play.With("0,0=1B", "3,3=2L", "5,5=4h", "7,7=0H"));

@@ -11,9 +11,12 @@ namespace Assets.Scripts.Model {
             this.GameObject = gameObject;
             this.Transform = gameObject.transform;
             // Looks on the object, then active children, then inactive children; the last step
-            // throws when there is no sprite at all.
-            this.MainSprite = gameObject.GetComponent<tk2dSprite>() ?? gameObject.GetComponentInChildren<tk2dSprite>() ?? gameObject.GetComponentsInChildren<tk2dSprite>(true)[0];
-            this.SpriteAnimator = gameObject.GetComponent<tk2dSpriteAnimator>() ?? gameObject.GetComponentInChildren<tk2dSpriteAnimator>() ?? gameObject.GetComponentsInChildren<tk2dSpriteAnimator>(true)[0];
+            // throws when there is no sprite at all. The engine's missing component is not null to
+            // ??, so the object's own result is tested as a bool.
+            var mainSprite = gameObject.GetComponent<tk2dSprite>();
+            this.MainSprite = mainSprite ? mainSprite : gameObject.GetComponentInChildren<tk2dSprite>() ?? gameObject.GetComponentsInChildren<tk2dSprite>(true)[0];
+            var spriteAnimator = gameObject.GetComponent<tk2dSpriteAnimator>();
+            this.SpriteAnimator = spriteAnimator ? spriteAnimator : gameObject.GetComponentInChildren<tk2dSpriteAnimator>() ?? gameObject.GetComponentsInChildren<tk2dSpriteAnimator>(true)[0];
         }
     }
 }

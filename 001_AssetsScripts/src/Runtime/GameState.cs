@@ -227,9 +227,13 @@ namespace Assets.Scripts.Runtime
 
             yield return this.StartCoroutine(CreateField(seed, context, levelModel));
 
-            // Selection and hint markers are hidden so that they do not appear in the shot.
+            // Selection and hint markers, and the golems of earlier scenes, are hidden so that they
+            // do not appear in the shot.
             model.Selection.gameObject.SetActive(false);
             model.Hint.gameObject.SetActive(false);
+            model.GrayGolem.gameObject.SetActive(false);
+            model.RedGolem.gameObject.SetActive(false);
+            model.BlueGolem.gameObject.SetActive(false);
 
             CreateScene();
 

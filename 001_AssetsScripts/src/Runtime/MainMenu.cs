@@ -114,9 +114,6 @@ namespace Assets.Scripts.Runtime
             }
         }
 
-        /// <summary>
-        /// ButtonAds keeps its handler after Destroy.
-        /// </summary>
         public override void Destroy()
         {
             MainMenuBinding mainMenu = MainModel.Instance.Menu.MainMenu;
@@ -125,6 +122,7 @@ namespace Assets.Scripts.Runtime
             UIEventListener.Get(mainMenu.ButtonMusic.gameObject).onClick = null;
             UIEventListener.Get(mainMenu.ButtonRate).onClick = null;
             UIEventListener.Get(mainMenu.ButtonHints).onClick = null;
+            UIEventListener.Get(mainMenu.ButtonAds).onClick = null;
             if (mainMenu.ButtonTwitter)
             {
                 UIEventListener.Get(mainMenu.ButtonTwitter).onClick = null;

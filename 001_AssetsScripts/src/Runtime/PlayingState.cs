@@ -132,9 +132,7 @@ namespace Assets.Scripts.Runtime
 			{
 				// Dark barriers do not block victory. Any other back, front or dynamic prop in a
 				// cell does.
-				if (backProps[i] != null && backProps[i].PropType == PropType.Hole)
-					continue;
-				if (dynamicProps[i] != null || backProps[i] != null || frontProps[i] != null)
+				if (dynamicProps[i] != null || (backProps[i] != null && backProps[i].PropType != PropType.Hole) || frontProps[i] != null)
 					return false;
 			}
 

@@ -102,7 +102,7 @@ namespace Assets.Scripts.Runtime
 
 		public override void Update(float deltaTime)
 		{
-			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.JoystickButton7))
+			if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.JoystickButton7) && MainModel.Instance.Menu.MapMenu.ButtonLevelPlay.activeSelf)
 				OnPlayClicked(null);
 
 			if (centeredOnButton)
