@@ -202,12 +202,12 @@ namespace Assets.Scripts.Model
 			var lines = new List<List<ItemController>> ();
 			var horizontal = new List<bool> ();
 			for (int direction = 0; direction < 2; direction++) {
-				for (int a = 0; a < 8; a++) {
+				for (int a = 0; a < Constants.GridHeight; a++) {
 					var run = new List<ItemController> ();
-					for (int b = 0; b <= 8; b++) {
+					for (int b = 0; b <= Constants.GridWidth; b++) {
 						int x = direction == 0 ? b : a;
 						int y = direction == 0 ? a : b;
-						int group = b < 8 ? groups [y * 8 + x] : 0;
+						int group = b < Constants.GridWidth ? groups [y * Constants.GridWidth + x] : 0;
 						if (run.Count > 0 && group != run [0].GroupId) {
 							if (run.Count >= 3) {
 								lines.Add (run);
@@ -325,7 +325,7 @@ namespace Assets.Scripts.Model
 		{
 			var empty = new List<int> ();
 			for (int i = 0; i < Grid.Items.Length; i++) {
-				if (Grid.Items [i] == null && !Grid.IsHole (i % 8, i / 8))
+				if (Grid.Items [i] == null && !Grid.IsHole (i % Constants.GridWidth, i / Constants.GridWidth))
 					empty.Add (i);
 			}
 
@@ -336,7 +336,7 @@ namespace Assets.Scripts.Model
 					var start = Rnd.Index (groupIds.Length);
 					for (int k = 0; k < groupIds.Length; k++) {
 						groups [index] = groupIds [(start + k) % groupIds.Length];
-						if (!GridModel.HasLineAt (groups, index % 8, index / 8))
+						if (!GridModel.HasLineAt (groups, index % Constants.GridWidth, index / Constants.GridWidth))
 							break;
 					}
 				}
@@ -346,7 +346,7 @@ namespace Assets.Scripts.Model
 
 			var created = new List<ItemController> ();
 			foreach (var index in empty)
-				created.Add (AddItem (index % 8, index / 8, groups [index], EffectType.None));
+				created.Add (AddItem (index % Constants.GridWidth, index / Constants.GridWidth, groups [index], EffectType.None));
 			foreach (var pair in effects) {
 				for (int n = 0; n < pair.Value && created.Count > 0; n++) {
 					var item = created [Rnd.Index (created.Count)];
@@ -360,8 +360,8 @@ namespace Assets.Scripts.Model
 
 		private bool HasMove (int[] groups)
 		{
-			for (int y = 0; y < 8; y++) {
-				for (int x = 0; x < 8; x++) {
+			for (int y = 0; y < Constants.GridHeight; y++) {
+				for (int x = 0; x < Constants.GridWidth; x++) {
 					if (x < 7 && Swappable (x, y) && Swappable (x + 1, y) && GridModel.SwapMakesLine (groups, x, y, x + 1, y))
 						return true;
 					if (y < 7 && Swappable (x, y) && Swappable (x, y + 1) && GridModel.SwapMakesLine (groups, x, y, x, y + 1))
@@ -373,7 +373,7 @@ namespace Assets.Scripts.Model
 
 		private bool Swappable (int x, int y)
 		{
-			var index = y * 8 + x;
+			var index = y * Constants.GridWidth + x;
 			return !Grid.IsHole (x, y) && Grid.FrontProps [index] == null && Grid.DynamicProps [index] == null;
 		}
 
@@ -385,15 +385,15 @@ namespace Assets.Scripts.Model
 			var props = level.Fields [field];
 			for (int i = 0; i < props.Length && i < Grid.Items.Length; i++) {
 				var kind = PropLetters.IndexOf (props [i]);
-				if (kind < 0 || (FieldProps [kind] == PropType.Hole && Grid.IsHole (i % 8, i / 8)))
+				if (kind < 0 || (FieldProps [kind] == PropType.Hole && Grid.IsHole (i % Constants.GridWidth, i / Constants.GridWidth)))
 					continue;
-				AddProp (i % 8, i / 8, FieldProps [kind]);
+				AddProp (i % Constants.GridWidth, i / Constants.GridWidth, FieldProps [kind]);
 			}
 		}
 
 		private void AddProp (int x, int y, PropType propType)
 		{
-			var index = y * 8 + x;
+			var index = y * Constants.GridWidth + x;
 			switch (propType) {
 			case PropType.Spider:
 				Grid.DynamicProps [index] = new DynamicPropController (x, y, propType, this);
@@ -417,13 +417,13 @@ namespace Assets.Scripts.Model
 			for (int i = 0; i < cells.Length; i++) {
 				foreach (PropType propType in System.Enum.GetValues (typeof(PropType))) {
 					if (propType != PropType.None && (cells [i].PropType & propType) != 0)
-						AddProp (i % 8, i / 8, propType);
+						AddProp (i % Constants.GridWidth, i / Constants.GridWidth, propType);
 				}
 			}
 			for (int i = 0; i < cells.Length; i++) {
 				if (cells [i].GroupId == 0)
 					continue;
-				AddItem (i % 8, i / 8, cells [i].GroupId, cells [i].EffectType);
+				AddItem (i % Constants.GridWidth, i / Constants.GridWidth, cells [i].GroupId, cells [i].EffectType);
 			}
 			Grid.WorldVersion++;
 		}

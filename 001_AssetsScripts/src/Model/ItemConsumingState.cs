@@ -115,7 +115,7 @@ namespace Assets.Scripts.Model
 		public static void ConsumeByMagic (GameContext context, int x, int y)
 		{
 			// Cell index is row-major on the 8×8 board. For example, x=3, y=2 gives index 19.
-			int index = y * 8 + x;
+			int index = y * Constants.GridWidth + x;
 			var prop = context.Grid.FrontProps [index];
 			if (prop != null) {
 				if (prop.PropType == PropType.Skull) {
@@ -134,7 +134,7 @@ namespace Assets.Scripts.Model
 		/// </summary>
 		private static void ConsumeByAny (GameContext context, int x, int y)
 		{
-			int index = y * 8 + x;
+			int index = y * Constants.GridWidth + x;
 			var prop = context.Grid.BackProps [index];
 			if (prop != null) {
 				if (prop.PropType == PropType.Block) {
@@ -157,7 +157,7 @@ namespace Assets.Scripts.Model
 		/// </summary>
 		private static void ConsumeByMatching (GameContext context, int x, int y)
 		{
-			int index = y * 8 + x;
+			int index = y * Constants.GridWidth + x;
 			var prop = context.Grid.FrontProps [index];
 			if (prop != null) {
 				if (prop.PropType == PropType.Lock) {
@@ -175,7 +175,7 @@ namespace Assets.Scripts.Model
 		protected void DetachItem ()
 		{
 			GridModel grid = controller.Grid;
-			int index = controller.Y * 8 + controller.X;
+			int index = controller.Y * Constants.GridWidth + controller.X;
 			if (!object.ReferenceEquals (grid.Items [index], controller))
 				return;
 			grid.Items [index] = null;
@@ -210,7 +210,7 @@ namespace Assets.Scripts.Model
 				return;
 			}
 
-			var prop = controller.Context.Grid.FrontProps [controller.Y * 8 + controller.X];
+			var prop = controller.Context.Grid.FrontProps [controller.Y * Constants.GridWidth + controller.X];
 			if (prop != null) {
 				if (prop.PropType == PropType.Skull) {
 					Debug.LogWarning ("item has been destroyed by magic, but skull is not consumed");

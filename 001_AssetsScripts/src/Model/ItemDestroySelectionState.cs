@@ -31,7 +31,7 @@ namespace Assets.Scripts.Model
 			switch (effect) {
 			case EffectType.None:
 				// Returning here skips AddScore, so plain items add no score from this state.
-				controller.SetState (new ItemSimpleDestroyState (controller, 0.2f, byMagic, currency, coins));
+				controller.SetState (new ItemSimpleDestroyState (controller, Constants.DestroyDelay, byMagic, currency, coins));
 				return;
 			case EffectType.NineCells:
 				DestroyedCount += NineCellsMagicEffect (controller.Context, controller.X, controller.Y, currency, true);
@@ -50,7 +50,7 @@ namespace Assets.Scripts.Model
 			// The effect is cleared before the delayed destroy so that re-entering this state
 			// destroys the item as a plain piece.
 			controller.Effect = EffectType.None;
-			controller.SetState (new ItemDelayedDestroyState (controller, 0.25f, byMagic, currency, effect == EffectType.BothLines ? 10 : 5));
+			controller.SetState (new ItemDelayedDestroyState (controller, Constants.MagicDestroyDelay, byMagic, currency, effect == EffectType.BothLines ? 10 : 5));
 			controller.Context.AddScore (GridModel.WorldPos (controller.X, controller.Y), DestroyedCount);
 		}
 
@@ -73,12 +73,12 @@ namespace Assets.Scripts.Model
 			}
 
 			int counter = 0;
-			for (int index = 0; index < 8; index++) {
+			for (int index = 0; index < Constants.GridHeight; index++) {
 				var other = context.Grid [x, index];
 				// Busy items, including the one that triggered the effect, are skipped and not
 				// counted. Props are still consumed on every cell.
 				if (other != null && !other.IsBusy) {
-					other.SetState (new ItemDelayedDestroyState (other, 0.25f, true, currency, 1));
+					other.SetState (new ItemDelayedDestroyState (other, Constants.MagicDestroyDelay, true, currency, 1));
 					counter++;
 				}
 				ConsumeByMagic (context, x, index);
@@ -99,10 +99,10 @@ namespace Assets.Scripts.Model
 			}
 
 			int counter = 0;
-			for (int index = 0; index < 8; index++) {
+			for (int index = 0; index < Constants.GridWidth; index++) {
 				var other = context.Grid [index, y];
 				if (other != null && !other.IsBusy) {
-					other.SetState (new ItemDelayedDestroyState (other, 0.25f, true, currency, 1));
+					other.SetState (new ItemDelayedDestroyState (other, Constants.MagicDestroyDelay, true, currency, 1));
 					counter++;
 				}
 				ConsumeByMagic (context, index, y);
@@ -127,7 +127,7 @@ namespace Assets.Scripts.Model
 				for (int j = Mathf.Max (0, x - 1); j <= Mathf.Min (x + 1, 7); j++) {
 					var other = context.Grid [j, i];
 					if (other != null && !other.IsBusy) {
-						other.SetState (new ItemDelayedDestroyState (other, 0.25f, true, currency, 1));
+						other.SetState (new ItemDelayedDestroyState (other, Constants.MagicDestroyDelay, true, currency, 1));
 						counter++;
 					}
 					ConsumeByMagic (context, j, i);

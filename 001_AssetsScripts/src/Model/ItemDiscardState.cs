@@ -16,7 +16,7 @@ namespace Assets.Scripts.Model
 
 		public ItemDiscardState (ItemController controller) : base (controller)
 		{
-			target = GridModel.WorldPos (controller.X, 8);
+			target = GridModel.WorldPos (controller.X, Constants.GridHeight);
 		}
 
 		public override void PostInitialize ()
@@ -41,7 +41,7 @@ namespace Assets.Scripts.Model
 			// Alpha fades from 1 at the start toward 0 at the target, in proportion to the
 			// distance covered.
 			controller.View.MainSprite.color = Color.Lerp (Color.white, new Color (1f, 1f, 1f, 0f), 1f - distance / fullDistance);
-			if (controller.MoveTo (deltaTime, target, 10f)) {
+			if (controller.MoveTo (deltaTime, target, Constants.ItemFallVelocity)) {
 				Cleanup ();
 			}
 		}

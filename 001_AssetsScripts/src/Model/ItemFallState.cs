@@ -32,7 +32,7 @@ namespace Assets.Scripts.Model
 		{
 			GridModel grid = controller.Grid;
 			ItemController below = null;
-			for (int i = controller.Y + 1; i < 8; i++) {
+			for (int i = controller.Y + 1; i < Constants.GridHeight; i++) {
 				below = grid [controller.X, i];
 				if (below != null)
 					break;
@@ -41,7 +41,7 @@ namespace Assets.Scripts.Model
 			Vector2 destination = GridModel.WorldPos (controller.X, controller.Y);
 			Vector2 progress = destination;
 			if (below != null) {
-				progress.y = Mathf.Max (below.Position.y + 0.6f, destination.y);
+				progress.y = Mathf.Max (below.Position.y + Constants.ItemSize, destination.y);
 				// Wait while the piece below is still too close, that is, until this item is at or
 				// above the limit.
 				if (controller.Position.y < progress.y) {
@@ -51,7 +51,7 @@ namespace Assets.Scripts.Model
 
 			// Arriving at an intermediate limit is not landing. Only reaching the real cell makes
 			// the item idle.
-			if (!controller.MoveTo (deltaTime, progress, 10f) || progress != destination)
+			if (!controller.MoveTo (deltaTime, progress, Constants.ItemFallVelocity) || progress != destination)
 				return;
 
 			controller.SetState (new ItemIdleState (controller));
@@ -65,7 +65,7 @@ namespace Assets.Scripts.Model
 
 		private bool IsRowFallReady (int y)
 		{
-			for (int i = 0; i < 8; i++) {
+			for (int i = 0; i < Constants.GridWidth; i++) {
 				ItemController item = controller.Grid [i, y];
 				if (item == null) continue;
 				if (item.IsBusy) return false;
@@ -82,7 +82,7 @@ namespace Assets.Scripts.Model
 		{
 			bool empty = true;
 			GridModel grid = controller.Grid;
-			for (int i = 0; i < 8; i++) {
+			for (int i = 0; i < Constants.GridHeight; i++) {
 				if (grid.IsHole (x, i))
 					continue;
 				ItemController item = grid [x, i];

@@ -26,7 +26,7 @@ namespace Assets.Scripts.Model
 		public override void PostInitialize ()
 		{
 			controller.Position = GridModel.WorldPos (controller.X, -1);
-			delay = 0.1f;
+			delay = Constants.ItemFirstRespawnDelay;
 			controller.AttachView (MainModel.Instance.ItemPool.Pop ());
 			if (controller.Effect != EffectType.None) {
 				controller.AttachEffectView (MainModel.Instance.EffectPool.Pop ());
@@ -42,7 +42,7 @@ namespace Assets.Scripts.Model
 		{
 			GridModel grid = controller.Grid;
 			ItemController below = null;
-			for (int i = controller.Y + 1; i < 8; i++) {
+			for (int i = controller.Y + 1; i < Constants.GridHeight; i++) {
 				below = grid [controller.X, i];
 				if (below != null)
 					break;

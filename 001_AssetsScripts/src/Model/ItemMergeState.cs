@@ -22,7 +22,7 @@ namespace Assets.Scripts.Model
 			this.target = target;
 
 			// should wait until slot position switched!
-			delay = 0.25f;
+			delay = Constants.MergeDelay;
 		}
 
 		public override void PostInitialize ()
@@ -46,7 +46,7 @@ namespace Assets.Scripts.Model
 			if (!moveFinished) {
 				float distance = Vector2.Distance (controller.View.Transform.localPosition, target);
 				controller.View.MainSprite.color = Color.Lerp (Color.white, new Color (1f, 1f, 1f, 0f), 1f - distance / fullDistance);
-				moveFinished = controller.MoveTo (deltaTime, target, 2.5f);
+				moveFinished = controller.MoveTo (deltaTime, target, Constants.ItemMergeVelocity);
 			}
 			// The views are released only after both the move and the detach are done.
 			if (!moveFinished || !detached) {

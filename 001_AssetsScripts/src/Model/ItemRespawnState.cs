@@ -42,7 +42,7 @@ namespace Assets.Scripts.Model
 		{
 			GridModel grid = controller.Grid;
 			ItemController below = null;
-			for (int i = controller.Y + 1; i < 8; i++) {
+			for (int i = controller.Y + 1; i < Constants.GridHeight; i++) {
 				below = grid [controller.X, i];
 				if (below != null)
 					break;
@@ -53,7 +53,7 @@ namespace Assets.Scripts.Model
 			if (below != null) {
 				if (below.Position.y > Top)
 					return;
-				progress.y = Mathf.Max (below.Position.y + 0.6f, destination.y);
+				progress.y = Mathf.Max (below.Position.y + Constants.ItemSize, destination.y);
 				if (controller.Position.y < progress.y) {
 					return;
 				}
@@ -61,9 +61,9 @@ namespace Assets.Scripts.Model
 
 			// The fade factor is the distance travelled below the top edge divided by 0.6. Lerp
 			// clamps it, so the sprite is opaque once 0.6 below the top.
-			controller.View.MainSprite.color = Color.Lerp (Color.white, new Color (1f, 1f, 1f, 0f), (controller.Position.y - Top) / 0.6f);
+			controller.View.MainSprite.color = Color.Lerp (Color.white, new Color (1f, 1f, 1f, 0f), (controller.Position.y - Top) / Constants.ItemSize);
 
-			if (!controller.MoveTo (deltaTime, progress, 10f) || progress != destination)
+			if (!controller.MoveTo (deltaTime, progress, Constants.ItemFallVelocity) || progress != destination)
 				return;
 
 			// The effect overlay is only shown once the item lands.

@@ -165,12 +165,12 @@ namespace Assets.Scripts.Model
 
             private void IssueNineCellsEffect()
             {
-                // Rnd.Index(8) is assumed to cover the 8-wide board. The loop retries until it
-                // finds an unused centre, which ends because only three of the 64 are taken.
-                var point = new Point(Rnd.Index(8), Rnd.Index(8));
+                // The loop retries until it finds an unused centre, which ends because only three
+                // of the 64 are taken.
+                var point = new Point(Rnd.Index(Constants.GridWidth), Rnd.Index(Constants.GridHeight));
                 while (UsedPoints.Contains(point))
                 {
-                    point = new Point(Rnd.Index(8), Rnd.Index(8));
+                    point = new Point(Rnd.Index(Constants.GridWidth), Rnd.Index(Constants.GridHeight));
                 }
 
                 UsedPoints.Add(point);
@@ -181,10 +181,10 @@ namespace Assets.Scripts.Model
             {
                 // Only X varies, so the key (x, 0) stands for a whole column. Three distinct
                 // columns out of eight are always available.
-                var point = new Point(Rnd.Index(8), 0);
+                var point = new Point(Rnd.Index(Constants.GridWidth), 0);
                 while (UsedPoints.Contains(point))
                 {
-                    point = new Point(Rnd.Index(8), 0);
+                    point = new Point(Rnd.Index(Constants.GridWidth), 0);
                 }
 
                 UsedPoints.Add(point);
@@ -196,10 +196,10 @@ namespace Assets.Scripts.Model
                 // Only Y varies, so the key (0, y) stands for a row. Because the shared set is
                 // cleared per activation and only one type runs, these keys do not clash with
                 // column keys.
-                var point = new Point(0, Rnd.Index(8));
+                var point = new Point(0, Rnd.Index(Constants.GridHeight));
                 while (UsedPoints.Contains(point))
                 {
-                    point = new Point(0, Rnd.Index(8));
+                    point = new Point(0, Rnd.Index(Constants.GridHeight));
                 }
 
                 UsedPoints.Add(point);
@@ -307,14 +307,14 @@ namespace Assets.Scripts.Model
             // Board cells are indexed row-major on an 8-wide grid: (x=3, y=2) gives 2*8+3 = 19. A
             // slot is cleared only when it still holds this controller, so a newer prop placed
             // there is left alone.
-            if (ReferenceEquals(Context.Grid.BackProps[(Y * 8) + X], this))
+            if (ReferenceEquals(Context.Grid.BackProps[(Y * Constants.GridWidth) + X], this))
             {
-                Context.Grid.BackProps[(Y * 8) + X] = null;
+                Context.Grid.BackProps[(Y * Constants.GridWidth) + X] = null;
             }
 
-            if (ReferenceEquals(Context.Grid.FrontProps[(Y * 8) + X], this))
+            if (ReferenceEquals(Context.Grid.FrontProps[(Y * Constants.GridWidth) + X], this))
             {
-                Context.Grid.FrontProps[(Y * 8) + X] = null;
+                Context.Grid.FrontProps[(Y * Constants.GridWidth) + X] = null;
             }
 
             // The node exists only while the fade runs; RespawnState removes it when finished. The

@@ -79,16 +79,16 @@ namespace Assets.Scripts.Runtime
         {
             yield return null;
             MainModel model = MainModel.Instance;
-            model.Slots = new GameObject[64];
-            for (int y = 0; y < 8; y++)
+            model.Slots = new GameObject[Constants.GridWidth * Constants.GridHeight];
+            for (int y = 0; y < Constants.GridHeight; y++)
             {
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < Constants.GridWidth; x++)
                 {
                     GameObject slot = (GameObject)GameObject.Instantiate(
                                         model.ItemSetup.SlotPrefab,
                                         GridModel.WorldPos(x, y),
                                         Quaternion.identity);
-                    model.Slots[y * 8 + x] = slot;
+                    model.Slots[y * Constants.GridWidth + x] = slot;
                     // Hidden from the hierarchy so 64 slots do not clutter the editor.
                     slot.hideFlags |= HideFlags.HideInHierarchy;
                     // worldPositionStays is false, so the WorldPos value is applied as a local

@@ -32,7 +32,7 @@ namespace Assets.Scripts.Runtime
 		{
 			input.SetInputState(new ResetInputState(input, context));
 			// Autosave interval in seconds. The first save comes 15 seconds after entering play.
-			serializationTime = 15;
+			serializationTime = Constants.SerializationTime;
 
 			var main = MainModel.Instance;
 
@@ -162,7 +162,7 @@ namespace Assets.Scripts.Runtime
 			if (serializationTime > 0)
 				return;
 
-			serializationTime = 15;
+			serializationTime = Constants.SerializationTime;
 			context.SaveGame();
 			// The interstitial is requested on the same 15-second cadence as the autosave.
 			MainModel.Instance.AdSupport.TryLoadInterstitial();
