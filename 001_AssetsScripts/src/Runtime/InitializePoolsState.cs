@@ -38,21 +38,21 @@ namespace Assets.Scripts.Runtime
             model.PlayField.SetActive(false);
 
             // Pool of ItemViews
-            model.ItemPool = new ArrayStack<ItemView>(192);
+            model.ItemPool = new ArrayStack<ItemView>(Constants.ItemPoolSize);
             // The pools and PlayField must exist before these coroutines run, since each coroutine
             // first yields a frame and then parents views under PlayField.
             model.StartCoroutine(InitializeItemViewPool());
 
             // Pool of magic effect views
-            model.EffectPool = new ArrayStack<ItemView>(64);
+            model.EffectPool = new ArrayStack<ItemView>(Constants.EffectPoolSize);
             model.StartCoroutine(InitializeEffectViewPool());
 
             // Pool of static prop views
-            model.StaticPropPool = new ArrayStack<StaticPropView>(192);
+            model.StaticPropPool = new ArrayStack<StaticPropView>(Constants.StaticPropPoolSize);
             model.StartCoroutine(InitializeStaticPropViewPool());
 
             // Pool of dynamic prop views
-            model.DynamicPropPool = new ArrayStack<DynamicPropView>(128);
+            model.DynamicPropPool = new ArrayStack<DynamicPropView>(Constants.DynamicPropPoolSize);
             model.StartCoroutine(InitializeDynamicPropViewPool());
 
             // The dictionaries are created before InitializeAnimationPools fills them.
@@ -131,7 +131,7 @@ namespace Assets.Scripts.Runtime
         {
             yield return null;
             MainModel mainModel = MainModel.Instance;
-            for (int i = 0; i < 192; i++)
+            for (int i = 0; i < Constants.ItemPoolSize; i++)
             {
                 GameObject view = (GameObject)GameObject.Instantiate(mainModel.ItemSetup.ItemPrefab);
                 view.transform.parent = mainModel.PlayField.transform;
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Runtime
         {
             yield return null;
             MainModel mainModel = MainModel.Instance;
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < Constants.EffectPoolSize; i++)
             {
                 GameObject view = (GameObject)GameObject.Instantiate(mainModel.ItemSetup.EffectPrefab);
                 view.transform.parent = mainModel.PlayField.transform;
@@ -171,7 +171,7 @@ namespace Assets.Scripts.Runtime
         {
             yield return null;
             MainModel mainModel = MainModel.Instance;
-            for (int i = 0; i < 192; i++)
+            for (int i = 0; i < Constants.StaticPropPoolSize; i++)
             {
                 GameObject view = (GameObject)GameObject.Instantiate(mainModel.ItemSetup.StaticPropPrefab);
                 view.transform.parent = mainModel.PlayField.transform;
@@ -190,7 +190,7 @@ namespace Assets.Scripts.Runtime
         {
             yield return null;
             MainModel mainModel = MainModel.Instance;
-            for (int i = 0; i < 128; i++)
+            for (int i = 0; i < Constants.DynamicPropPoolSize; i++)
             {
                 GameObject view = (GameObject)GameObject.Instantiate(mainModel.ItemSetup.DynamicPropPrefab);
                 view.transform.parent = mainModel.PlayField.transform;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Assets.Scripts.Model;
 
 namespace Assets.Scripts.Runtime
 {
@@ -68,7 +69,7 @@ namespace Assets.Scripts.Runtime
         public void InitializeButtons()
         {
             if (Buttons != null) return;
-            Buttons = new MapButtonBinding[40];
+            Buttons = new MapButtonBinding[Constants.LevelsPerChapter];
 
             float top = ButtonLevelTop;
             int index = 0;

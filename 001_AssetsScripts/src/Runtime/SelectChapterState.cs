@@ -30,15 +30,15 @@ namespace Assets.Scripts.Runtime
 			var unlocked = Persistence.Database.Player.LevelUnlocked;
 			var levels = MainModel.Instance.Map.Levels;
 
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < Constants.Chapters; i++)
 			{
 				var chapterIndex = i;
 				UIEventListener.Get(menu.ButtonSelectChapter[i]).onClick = _ => OnChapterClicked(chapterIndex);
 
-				var levelIndex = chapterIndex * 40;
+				var levelIndex = chapterIndex * Constants.LevelsPerChapter;
 				// The last chapter may hold fewer than 40 levels, so its end is clamped to the
 				// final level.
-				var lastLevelIndex = Mathf.Min(levelIndex + 40 - 1, levels.Length - 1);
+				var lastLevelIndex = Mathf.Min(levelIndex + Constants.LevelsPerChapter - 1, levels.Length - 1);
 				
 				// A chapter counts as completed once the unlock progress reaches its last level's
 				// number. It is locked while the previous chapter's last level is above the unlock
@@ -55,7 +55,7 @@ namespace Assets.Scripts.Runtime
 		{
 			var menu = MainModel.Instance.Menu.MapMenu;
 
-			for (int i = 0; i < 9; i++)
+			for (int i = 0; i < Constants.Chapters; i++)
 				UIEventListener.Get(menu.ButtonSelectChapter[i]).onClick = null;
 
 			UIEventListener.Get(menu.ButtonChapterPlay).onClick = null;
@@ -106,7 +106,7 @@ namespace Assets.Scripts.Runtime
 				for (var i = 0; i < model.Levels.Length; i++)
 				{
 					if (levelUnlocked < model.Levels[i].LevelNumber)
-						return i / 40;
+						return i / Constants.LevelsPerChapter;
 				}
 
 				return 8;
@@ -118,7 +118,7 @@ namespace Assets.Scripts.Runtime
 				var level = model.Levels[i];
 
 				if (!stars.TryGetValue(level.LevelId, out int star) || star < 3)
-					return i / 40;
+					return i / Constants.LevelsPerChapter;
 			}
 
 			return 8;

@@ -38,7 +38,7 @@ namespace Assets.Scripts.Runtime
 			menu.PanelLevel.SetActive(true);
 			menu.InitializeButtons();
 
-			var levelIndex = chapterIndex * 40;
+			var levelIndex = chapterIndex * Constants.LevelsPerChapter;
 			
 			var unlocked = Persistence.Database.Player.LevelUnlocked;
 			var levels = MainModel.Instance.Map.Levels;
@@ -154,9 +154,9 @@ namespace Assets.Scripts.Runtime
 		/// </summary>
 		public static int FindLevel(int chapterIndex)
 		{
-			var start = chapterIndex * 40;
+			var start = chapterIndex * Constants.LevelsPerChapter;
 			var levels = MainModel.Instance.Map.Levels;
-			var end = Mathf.Min(start + 40 - 1, levels.Length - 1);
+			var end = Mathf.Min(start + Constants.LevelsPerChapter - 1, levels.Length - 1);
 			var unlocked = Persistence.Database.Player.LevelUnlocked;
 
 			if (unlocked < levels[end].LevelNumber)
