@@ -17,7 +17,7 @@ namespace Assets.Scripts.Model {
         public Vector3 AveragePosition {
             get {
                 // Dividing by 1 when the count is zero returns the zero position instead of NaN.
-                return this.Position/((this.Count == 0) ? 1f : (float) this.Count);
+                return this.Position/((this.Count == 0) ? 1f : this.Count);
             }
         }
 

@@ -52,8 +52,8 @@ namespace Assets.Scripts.Model
 			if (currency) {
 				UpdateCurrency (context, coins);
 				UpdateMana (context, ManaType.Gray);
-				// Currency adds two mana points: one Simple point, plus one of the group's own
-				// type. A Simple-styled group therefore gets two Simple points.
+				// Currency adds two mana points: one gray point, plus one of the group's own
+				// type. A gray-styled group therefore gets two gray points.
 				UpdateMana (context, context.MapItemStyles [controller.GroupId].ManaType);
 			}
 
@@ -129,8 +129,8 @@ namespace Assets.Scripts.Model
 		}
 
 		/// <summary>
-		/// Clears the back ice and sets off a bomb on the cell. This happens for both matching and
-		/// magic.
+		/// Clears the block and sets off the spider on the cell. This happens for both matching
+		/// and magic.
 		/// </summary>
 		private static void ConsumeByAny (GameContext context, int x, int y)
 		{

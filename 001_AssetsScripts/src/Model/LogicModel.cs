@@ -402,7 +402,7 @@ namespace Assets.Scripts.Model
                     controller.View.BackSprite.color = this.startColor;
                 }
 
-                // Random props keep their whole view inactive, though the fade still runs on it.
+                // Shields keep their whole view inactive, though the fade still runs on it.
                 if (controller.PropType == PropType.Shield)
                 {
                     controller.View.GameObject.SetActive(false);

@@ -130,7 +130,7 @@ namespace Assets.Scripts.Runtime
 
 			for (var i = 0; i < dynamicProps.Length; i++)
 			{
-				// Dark barriers do not block victory. Any other back, front or dynamic prop in a
+				// Holes do not block victory. Any other back, front or dynamic prop in a
 				// cell does.
 				if (dynamicProps[i] != null || (backProps[i] != null && backProps[i].PropType != PropType.Hole) || frontProps[i] != null)
 					return false;
@@ -176,9 +176,9 @@ namespace Assets.Scripts.Runtime
 			if (go != null)
 				PlayButtonSound();
 
-			PowerController monster;
-			if (context.Powers.TryGetValue(effectType, out monster))
-				monster.Activate();
+			PowerController power;
+			if (context.Powers.TryGetValue(effectType, out power))
+				power.Activate();
 		}
 
 		private void OnPauseClicked(UnityEngine.GameObject go)
@@ -197,7 +197,7 @@ namespace Assets.Scripts.Runtime
 
 		private void UpdateMovesProgress(bool forced)
 		{
-			var limit = (float)context.Player.CurrentGame.SwapLimit;
+			var limit = context.Player.CurrentGame.SwapLimit;
 			// Remaining-moves percentage, rounded to whole numbers so the bar only updates when
 			// the integer changes. With 12 of 40 swaps left: round(1200 / 40) = 30, giving a bar
 			// value of 0.3.
